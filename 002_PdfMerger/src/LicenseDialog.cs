@@ -142,7 +142,7 @@ internal sealed class LicenseDialog : Form
             _keyBox.Enabled = true;
             // Recomputed from State so the buttons are right again even if the call throws before
             // ApplyState.
-            var activated = State.Kind is LicenseKind.Licensed or LicenseKind.Network;
+            var activated = State.Kind is LicenseKind.Licensed or LicenseKind.Grace;
             _activate.Enabled = !activated;
             _deactivate.Enabled = activated;
         }
@@ -152,12 +152,12 @@ internal sealed class LicenseDialog : Form
     {
         State = state;
         // An expired trial gets its own prompt, overriding StatusText.
-        _status.Text = detail ?? (state.Kind == LicenseKind.TrialExpired
+        _status.Text = detail ?? (state.Kind == LicenseKind.Expired
             ? "Trial ended. Enter a license key to merge."
             : state.StatusText);
-        // Licensed and Network both count as activated: only Deactivate is offered then, otherwise
+        // Licensed and Grace both count as activated: only Deactivate is offered then, otherwise
         // only Activate.
-        var activated = state.Kind is LicenseKind.Licensed or LicenseKind.Network;
+        var activated = state.Kind is LicenseKind.Licensed or LicenseKind.Grace;
         _activate.Enabled = !activated;
         _deactivate.Enabled = activated;
     }
