@@ -17,7 +17,7 @@ public sealed class LicenseManager(LicenseOptions options, ILicenseStore store, 
         if (license is { LastFailureUtc: null })
             return new LicenseState(LicenseKind.Licensed, "Licensed on this PC.");
         if (license?.LastFailureUtc is { } failed && now - failed < options.GracePeriod)
-            return new LicenseState(LicenseKind.Grace, $"License verification failed. It keeps working until {failed + options.GracePeriod:d}.");
+            return new LicenseState(LicenseKind.Grace, $"License verification failed; the app keeps working until {failed + options.GracePeriod:d}.");
 
         // The earlier of the two commitments counts and is written back to both, so deleting one does
         // not restart the trial; with neither, this is the first launch.

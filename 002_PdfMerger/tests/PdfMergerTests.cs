@@ -1,5 +1,6 @@
 using System.Net.Http;
 using DorsaZo.Licensing;
+using Microsoft.Win32;
 using PdfSharp.Pdf;
 using PdfSharp.Pdf.IO;
 using Xunit;
@@ -11,7 +12,13 @@ public sealed class PdfMergerTests : IDisposable
 {
     private readonly string _folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "PdfMergerTests", Guid.NewGuid().ToString("N"))).FullName;
 
-    public void Dispose() => Directory.Delete(_folder, true);
+    private readonly string _key = @"Software\PdfMergerTests\" + Guid.NewGuid().ToString("N");
+
+    public void Dispose()
+    {
+        Registry.CurrentUser.DeleteSubKeyTree(_key, false);
+        Directory.Delete(_folder, true);
+    }
 
     private static IEnumerable<Control> All(Control parent) =>
         parent.Controls.Cast<Control>().SelectMany(child => All(child).Prepend(child));
@@ -49,7 +56,7 @@ public sealed class PdfMergerTests : IDisposable
     [Fact]
     public void MergeIsUnavailableWhenTheTrialHasExpired()
     {
-        var store = new LicenseStore(_folder, @"Software\PdfMergerTests\" + Guid.NewGuid().ToString("N"));
+        var store = new LicenseStore(_folder, _key);
         store.WriteTrialStartedAt(DateTimeOffset.UtcNow.AddDays(-15));
         var licensing = new LicenseManager(new LicenseOptions { ProductName = "DorsaZo" }, store, new SystemClock(), new HttpClient());
         var state = licensing.Evaluate();
