@@ -1,3 +1,5 @@
+using DorsaZo.Licensing;
+
 namespace PdfMerger;
 
 /// <summary>
@@ -25,23 +27,7 @@ internal sealed class EulaDialog : Form
             ReadOnly = true,
             ScrollBars = ScrollBars.Vertical,
             Dock = DockStyle.Fill,
-            Text = """
-                DorsaZo End User License Agreement
-
-                This software is licensed, not sold. By accepting, you agree to these terms.
-
-                1. Grant. DorsaZo grants you a personal, non-exclusive, non-transferable license to install and use this application on the number of devices included with your license key.
-
-                2. Trial. You may use the application without a license key for 14 days from the first launch on this PC. When the trial ends, the main action stays unavailable until you activate a valid license key.
-
-                3. Restrictions. You may not rent, sublicense, or redistribute the application. You may not reverse engineer it except where applicable law forbids that restriction.
-
-                4. Ownership. DorsaZo retains all rights in the application. Third-party components remain under their own licenses, listed in THIRD-PARTY-NOTICES.txt.
-
-                5. Disclaimer. The software is provided "as is", without warranty of any kind. DorsaZo is not liable for damages arising from use of the software, to the extent permitted by law.
-
-                6. Termination. This license ends if you breach it. You can deactivate this PC from inside the app to free a seat for another device.
-                """.ReplaceLineEndings("\r\n"),
+            Text = Eula.Text.ReplaceLineEndings("\r\n"),
             Margin = new Padding(12),
         };
 
