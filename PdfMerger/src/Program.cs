@@ -25,9 +25,8 @@ internal static class Program
             store.AcceptEula();
         }
 
-        var state = licensing.Evaluate();
-        if (store.ReadLicense() is not null)
-            state = Task.Run(licensing.VerifyAsync).Result.State;
+        // A stored license is verified first; VerifyAsync's result already carries the evaluated state.
+        var state = store.ReadLicense() is null ? licensing.Evaluate() : Task.Run(licensing.VerifyAsync).Result.State;
         Application.Run(new MainForm(licensing, state));
     }
 }
